@@ -33,9 +33,6 @@ public class Eventhandlers : MonoBehaviour
 	// Use this for initialization
 	void Start ()
 	{
-        PlayerPrefs.SetInt("isFirst_subscribe", 1);
-        PlayerPrefs.Save();
-
         int IsUserFirstToSub = PlayerPrefs.GetInt("isFirst_subscribe", 0);
         int ksmssent = PlayerPrefs.GetInt("ksmssent", 0);
 
