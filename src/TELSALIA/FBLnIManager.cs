@@ -326,7 +326,6 @@ namespace TELSALIA
         void CreateListItemLeaderboard(string id, string fName, string fScore = "", int rank = 0)
         {
                 ListItemLeaderboard item = Instantiate(itemLeaderPref) as ListItemLeaderboard;
-                fScore = Convert.ToString(Util.userScore);
                 item.AssignValues(id, fName, fScore, string.Empty + rank);
                 item.transform.SetParent(leaderboardParentFullScreen.transform, true);
                 listLeaderboard.Add(item);
