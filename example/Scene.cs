@@ -156,7 +156,7 @@ public class Scene
         return Screen();
     }
 
-    /// <summary>Each active object with its text, input, sprite or colour and toggle; the popup covers the rest.</summary>
+    /// <summary>Each active object with its text, input, sprite or colour, toggle and animation; the popup covers the rest.</summary>
     public string Screen()
     {
         var screen = new StringBuilder();
@@ -177,6 +177,7 @@ public class Scene
             screen.Append(sprite != null ? " sprite: " + (sprite.name ?? "picture") : " " + g.GetComponent<Image>().color);
         }
         if (g.GetComponent<Toggle>() != null) screen.Append(g.GetComponent<Toggle>().isOn ? " (on)" : " (off)");
+        if (g.GetComponent<Animator>() != null) screen.Append(" AnimState " + g.GetComponent<Animator>().GetInteger("AnimState"));
         screen.AppendLine();
         for (int i = 0; i < g.transform.childCount; i++)
             Print(g.transform.GetChild(i).gameObject, indent + "  ", screen);

@@ -7,10 +7,10 @@ public class GameTests
     [Fact]
     public void Ads_AreRequestedAtAwake_ShownAndRequestedAgain()
     {
-        string log = Game.Log(() => Game.Subscribed());
+        Scene scene = null;
+        string log = Game.Log(() => scene = Game.Subscribed());
         Assert.Contains("AdMob: interstitial ca-app-pub-XXXXXXXXXXXXXXXX/NNNNNNNNNN loaded", log);
         Assert.Contains("Chartboost: interstitial cached", log);
-        Scene scene = new Scene();
 
         log = Game.Log(() => scene.Do("click AdMob"));
         Assert.Matches("showing interstitial .*\n.*\n.*loaded", log);
