@@ -1,3 +1,5 @@
+using System;
+using System.IO;
 using System.Linq;
 using Facebook;
 using TELSALIA;
@@ -13,6 +15,9 @@ public class FacebookTests
     static string[] Rows(Scene scene) => Items<ListItemLeaderboard>(scene.facebook.leaderboardParentFullScreen)
         .Select(r => r.txtRank.text + " " + r.txtName.text + " " + r.txtScore.text).ToArray();
 
+    /// <summary>The width of each user's picture; Esi's can't be loaded.</summary>
+    static int? Width(string id) => id == "901" ? 31 : id == "902" ? 32 : id == "903" ? null : 8;
+
     static string State(Scene scene) => scene.facebook.tglStateSlctAll + " " + scene.facebook.btnSlctAll.GetComponent<Image>().sprite.name;
 
     [Fact]
@@ -21,6 +26,7 @@ public class FacebookTests
         Scene scene = Game.Subscribed();
         FB.users.Add(new FBUser { Id = "901", Name = "Adjoa Ofori", Score = 300, Picture = Game.Picture(31) });
         FB.users.Add(new FBUser { Id = "902", Name = "Kojo Appiah", Score = 200, Picture = Game.Picture(32) });
+        FB.users.Add(new FBUser { Id = "903", Name = "Esi Quaye", Score = 100, Picture = new Uri(Path.Combine(Path.GetTempPath(), "no-such-picture.png")).AbsoluteUri });
         scene.Do("score 555");
         scene.Do("click Login");
         FBLnIManager f = scene.facebook;
@@ -31,9 +37,11 @@ public class FacebookTests
         Assert.Equal(FB.users.Skip(1).Select(u => u.Name), Items<ListItemInvite>(f.inviteParent).Select(i => i.txtName.text));
         Assert.Equal(FB.users.Count(u => u.Score != null), f.leaderboardParentFullScreen.transform.childCount);
         foreach (ListItemInvite item in Items<ListItemInvite>(f.inviteParent))
-            Assert.Equal(item.fId == "901" ? 31 : item.fId == "902" ? 32 : 8, item.imgPic.sprite.texture.width);
+            Assert.Equal(Width(item.fId), item.imgPic.sprite?.texture.width);
         foreach (ListItemLeaderboard row in Items<ListItemLeaderboard>(f.leaderboardParentFullScreen))
-            Assert.Equal(row.fId == "901" ? 31 : row.fId == "902" ? 32 : 8, row.imgPic.sprite.texture.width);
+            Assert.Equal(Width(row.fId), row.imgPic.sprite?.texture.width);
+        // The picture that can't be loaded is tried again a few times, then given up.
+        Assert.False(Engine.Waiting);
     }
 
     [Fact]
@@ -56,6 +64,11 @@ public class FacebookTests
     {
         Scene scene = Game.LoggedIn();
         Assert.Equal(new[] { "1 Ama Owusu 1200", "2 Kwame Asante 1000", "3 Kofi Mensah 800", "4 Yaw Darko 450" }, Rows(scene));
+
+        // A request that keeps failing, here while logged out, is sent again a few times, then given up.
+        scene.Do("click Logout");
+        scene.Do("click Leaderboard");
+        Assert.False(Engine.Waiting);
     }
 
     [Fact]

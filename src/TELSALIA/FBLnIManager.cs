@@ -29,6 +29,11 @@ namespace TELSALIA
         
         string loadLeaderboardString = "app/scores?fields=score";
         /// <summary>
+        /// How often a failed leaderboard request or picture download is tried again.
+        /// </summary>
+        const int maxRetries = 3;
+        int leaderboardRetries;
+        /// <summary>
         /// A single request returns at most 150 friends. Only the "data" array of the response is
         /// read.
         /// </summary>
@@ -265,7 +270,7 @@ namespace TELSALIA
 
         public void LoadLeaderboard()
         {
-
+            leaderboardRetries = 0;
             FB.API(loadLeaderboardString, HttpMethod.GET, CallBackLoadLeaderboard, null);
         }
         void CallBackLoadLeaderboard(FBResult result)
@@ -300,9 +305,9 @@ namespace TELSALIA
                     LoadFriendsAvatar(i);
                 }
             }
-            // Any non-null error sends the same request again and comes back here, so this repeats
-            // for as long as errors are returned.
-            if(result.Error!=null)
+            // A non-null error sends the same request again and comes back here, at most maxRetries
+            // times for each LoadLeaderboard.
+            if(result.Error!=null && leaderboardRetries++ < maxRetries)
             {
                
                 FB.API(loadLeaderboardString, HttpMethod.GET, CallBackLoadLeaderboard, null);
@@ -335,8 +340,9 @@ namespace TELSALIA
         {
             if (texture == null)
             {
-                // A null texture restarts the download of the same URL, with no limit on attempts.
-                StartCoroutine(LoadFPicRoutine(listLeaderboard[index].picUrl, PicCallBackLeaderboard,index));
+                // A null texture restarts the download of the same URL, at most maxRetries times.
+                if (listLeaderboard[index].picRetries++ < maxRetries)
+                    StartCoroutine(LoadFPicRoutine(listLeaderboard[index].picUrl, PicCallBackLeaderboard,index));
                 return;
             }
             Sprite img = Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2(0.5f, 0.5f));
@@ -391,8 +397,9 @@ namespace TELSALIA
             if (texture == null)
             {
                 // Same retry as the leaderboard: a null texture reloads the stored URL for that
-                // index.
-                StartCoroutine(LoadFPicRoutine(listInvites[index].picUrl, PicCallBackInvitable, index));
+                // index, at most maxRetries times.
+                if (listInvites[index].picRetries++ < maxRetries)
+                    StartCoroutine(LoadFPicRoutine(listInvites[index].picUrl, PicCallBackInvitable, index));
                 return;
             }
             Sprite img = Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2(0.5f, 0.5f));

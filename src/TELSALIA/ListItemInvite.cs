@@ -10,6 +10,8 @@ namespace TELSALIA
     {
         public string fId;
         public string picUrl;
+        [HideInInspector]
+        public int picRetries;
         public Toggle tglBtn;
         public Image imgPic;
         public Text txtName;
