@@ -29,10 +29,10 @@ namespace TELSALIA
         
         string loadLeaderboardString = "app/scores?fields=score";
         /// <summary>
-        /// How often a failed leaderboard request or picture download is tried again.
+        /// How often a failed leaderboard request, picture download or SDK init is tried again.
         /// </summary>
         const int maxRetries = 3;
-        int leaderboardRetries;
+        int leaderboardRetries, initRetries;
         /// <summary>
         /// A single request returns at most 150 friends. Only the "data" array of the response is
         /// read.
@@ -366,6 +366,11 @@ namespace TELSALIA
 
         void CallBackLoadInvitableFriends(FBResult result)
         {
+            if (result.Error != null)
+            {
+                Debug.LogError(result.Error);
+                return;
+            }
             Dictionary<string, object> dict = Json.Deserialize(result.Text) as Dictionary<string, object>;
             List<object> objs = dict["data"] as List<object>;
 
@@ -448,6 +453,7 @@ namespace TELSALIA
         /// </summary>
         private void SetFacebookRelatedData()
         {
+            tglStateSlctAll = ToggleState.Unchecked;
             btnSlctAll.GetComponent<Image>().sprite = stateSprites[(int)ToggleState.Unchecked];
             SetFBItems(true);
            PostScore();
@@ -504,8 +510,9 @@ namespace TELSALIA
             {
                 print("Failed to Initialize the Facebook SDK");
                 // Initialization failed, so FB.IsInitialized is false and this call runs FB.Init
-                // again.
-                InitNLogin();
+                // again, at most maxRetries times.
+                if (initRetries++ < maxRetries)
+                    InitNLogin();
             }
         }
         
