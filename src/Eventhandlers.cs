@@ -225,10 +225,7 @@ public class Eventhandlers : MonoBehaviour
         }
         else
         {
-            string mess = ("WWW222 Error: " + www.error);
-
-            
-            Debug.Log(mess);
+            Debug.Log("WWW222 Error: " + www.error);
         }
     }
 
@@ -295,10 +292,10 @@ public class Eventhandlers : MonoBehaviour
             }
             else
             {
-                XmlNode shouldSubscribe = xmlDoc.SelectSingleNode ("//Status");
-                if (shouldSubscribe != null) {
+                XmlNode statusNode = xmlDoc.SelectSingleNode ("//Status");
+                if (statusNode != null) {
 
-                    string userResponse = xmlDoc.SelectSingleNode ("//Status").InnerText;
+                    string userResponse = statusNode.InnerText;
 
                     if (userResponse == "Invalid Username or Password") {
                         Debug.Log ("Invalid username or password");
