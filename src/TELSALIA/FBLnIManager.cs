@@ -199,7 +199,7 @@ namespace TELSALIA
                 // The sent ids are removed from the shared list so the next batch always starts at
                 // index 0. The same list instance is carried into every later callback.
                 lstToSend.RemoveRange(0, tmpStr.Length);
-                FB.AppRequest(invMessage, tmpStr, null, null, null, "", invTitle, delegate (FBResult FBResult)
+                FB.AppRequest(invMessage, tmpStr, null, null, null, "", invTitle, delegate (FBResult result)
                 {
                     // The next batch is requested only from inside the previous dialog's callback,
                     // so dialogs open one at a time. This runs whatever the result holds.
@@ -330,7 +330,7 @@ namespace TELSALIA
 
         void CreateListItemLeaderboard(string id, string fName, string fScore = "", int rank = 0)
         {
-                ListItemLeaderboard item = Instantiate(itemLeaderPref) as ListItemLeaderboard;
+                ListItemLeaderboard item = Instantiate(itemLeaderPref);
                 item.AssignValues(id, fName, fScore, string.Empty + rank);
                 item.transform.SetParent(leaderboardParentFullScreen.transform, true);
                 listLeaderboard.Add(item);
@@ -390,7 +390,7 @@ namespace TELSALIA
 
         void CreateListItemInvite(string id, string fName, string url = "")
         {
-            ListItemInvite item = Instantiate(itemInvitePref) as ListItemInvite;
+            ListItemInvite item = Instantiate(itemInvitePref);
             item.AssignValues(id, url, fName);
             item.transform.SetParent(inviteParent.transform, false);
             listInvites.Add(item);
