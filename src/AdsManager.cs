@@ -24,10 +24,9 @@ public void RequestAdmobInterstitial(){
 	// Load the interstitial with the request.
 	interstitial.LoadAd(request);
 	//cacheInterstitial 
-	CBLocation _currentLocation = CBLocation.Default;
 	// Every AdMob request also caches a Chartboost interstitial, so both networks have an ad
 	// loading from Awake on.
-	Chartboost.cacheInterstitial(_currentLocation);
+	Chartboost.cacheInterstitial(CBLocation.Default);
 		
 }
 
