@@ -7,7 +7,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>Jobs 6-11: the Facebook panel, past the popup.</summary>
+/// <summary>The Facebook panel, past the popup.</summary>
 public class FacebookTests
 {
     static T[] Items<T>(GameObject list) => Enumerable.Range(0, list.transform.childCount).Select(i => list.transform.GetChild(i).GetComponent<T>()).ToArray();

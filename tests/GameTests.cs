@@ -1,7 +1,7 @@
 using UnityEngine;
 using Xunit;
 
-/// <summary>Jobs 12-15: ads, the player's animation, Back and the game-mode buttons, past the popup.</summary>
+/// <summary>Ads, the player's animation, Back and the game-mode buttons, past the popup.</summary>
 public class GameTests
 {
     [Fact]

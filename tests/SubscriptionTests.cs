@@ -3,7 +3,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>Jobs 1-5: the subscription popup, a purchase check that stays in force.</summary>
+/// <summary>The subscription popup, a purchase check that stays in force.</summary>
 public class SubscriptionTests
 {
     static string Message(Scene scene) => scene.subscription.message.activeSelf ? scene.subscription.message.GetComponent<Text>().text : null;
