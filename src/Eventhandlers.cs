@@ -225,7 +225,10 @@ public class Eventhandlers : MonoBehaviour
         }
         else
         {
-            Debug.Log("WWW222 Error: " + www.error);
+            string mess = ("WWW222 Error: " + www.error);
+
+            
+            Debug.Log(mess);
         }
     }
 
@@ -292,10 +295,10 @@ public class Eventhandlers : MonoBehaviour
             }
             else
             {
-                XmlNode statusNode = xmlDoc.SelectSingleNode ("//Status");
-                if (statusNode != null) {
+                XmlNode shouldSubscribe = xmlDoc.SelectSingleNode ("//Status");
+                if (shouldSubscribe != null) {
 
-                    string userResponse = statusNode.InnerText;
+                    string userResponse = xmlDoc.SelectSingleNode ("//Status").InnerText;
 
                     if (userResponse == "Invalid Username or Password") {
                         Debug.Log ("Invalid username or password");
